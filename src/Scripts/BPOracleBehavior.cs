@@ -5,7 +5,6 @@ using UnityEngine;
 using RWCustom;
 using MoreSlugcats;
 using Random = UnityEngine.Random;
-using Conversation = SLOracleBehaviorHasMark.Conversation;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.CompilerServices;
 
@@ -951,7 +950,7 @@ namespace ChallengeRequestsVol1.Scripts
 			internal bool waitForStill;
             internal bool grabbable;
 
-			public BPConversation(BPOracleBehavior owner, global::SLOracleBehaviorHasMark.Conversation.ID id, HUD.DialogBox dialogBox) : base(owner, id, dialogBox)
+			public BPConversation(BPOracleBehavior owner, Conversation.ID id, HUD.DialogBox dialogBox) : base(owner, id, dialogBox)
 			{
 				this.owner = owner;
 				AddEvents();
