@@ -145,5 +145,6 @@ public class Plugin : BaseUnityPlugin
 
     private void ClearMemory()
     {
+        BPOracleBehavior.BEHAVIORREF = null;
     }
 }
