@@ -371,10 +371,12 @@ public class Player : Creature
         bodyChunks[1].HardSetPosition(bodyChunks[0].pos - new Vector2(0f, 17f));
     }
 
-    /// <summary>One tick: the input history shifts (a controller gives the newest), then movement, class mechanics, grabbing and physics.</summary>
+    /// <summary>
+    /// One tick: a controller gives the newest input (else the host has set input[0]), then
+    /// movement, class mechanics, grabbing and physics; then the input history shifts.
+    /// </summary>
     public override void Update(bool eu)
     {
-        for (int i = input.Length - 1; i > 0; i--) input[i] = input[i - 1];
         if (controller != null) input[0] = controller.GetInput();
         if (!dead)
         {
@@ -391,6 +393,7 @@ public class Player : Creature
             GrabUpdate(eu);
         }
         base.Update(eu);
+        for (int i = input.Length - 1; i > 0; i--) input[i] = input[i - 1];
     }
 
     public void ClassMechanicsArtificer() => On.HookChain.Build<On.Player.orig_ClassMechanicsArtificer, On.Player.hook_ClassMechanicsArtificer>(
