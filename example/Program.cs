@@ -15,7 +15,7 @@ BepInEx.Bootstrap.Chainloader.LoadPlugins(typeof(Plugin).Assembly);
 var rainWorld = new RainWorld();
 rainWorld.OnModsInit();
 
-var game = new RainWorldGame(rainWorld, "bp_ai", MoreSlugcats.MoreSlugcatsEnums.GameTypeID.Challenge, SlugcatStats.Name.Red);
+var game = new RainWorldGame(rainWorld, "bp_ai", MoreSlugcats.MoreSlugcatsEnums.GameTypeID.Challenge, new[] { SlugcatStats.Name.Red });
 for (int i = 0; i < frames; i++) game.RawUpdate(1f / 40f);
 
 string line;

@@ -23,13 +23,9 @@ public class ArenaTests
         foreach (var (roomName, laser) in new[] { ("bp_ai", true), ("elsewhere", false) })
         {
             var game = Host.NewGame(roomName);
-            var room = game.Room();
-            var spear = new AbstractSpear(game.world, null, room.GetWorldCoordinate(new UnityEngine.Vector2(300f, 100f)), game.GetNewID(), false);
-            room.abstractRoom.AddEntity(spear);
-            spear.RealizeInRoom();
-            Assert.IsAssignableFrom<Spear>(spear.realizedObject);
-            Assert.Equal(laser, spear.realizedObject is LaserSpear);
-            Assert.Contains(spear.realizedObject, room.updateList);
+            var spear = game.NewSpear(new UnityEngine.Vector2(300f, 100f));
+            Assert.Equal(laser, spear is LaserSpear);
+            Assert.Contains(spear, game.Room().updateList);
         }
     }
 

@@ -83,10 +83,7 @@ public class FightTests
     private static string AdviceAfterDeathIn(BPOracleBehavior.Phase phase)
     {
         var game = Host.NewGame();
-        game.SkipIntro();
-        DevConsole.GameConsole.RunCommand("bp_advance");
-        game.RunUntil(() => Host.Boss.phase == BPOracleBehavior.Phase.PhaseOneLasers);
-        while (Host.Boss.phase != phase) DevConsole.GameConsole.RunCommand("bp_advance");
+        game.AdvanceTo(phase);
         int before = game.cameras[0].hud.dialogBox.shown.Count;
         game.Player().Die();
         game.RunUntil(() => game.cameras[0].hud.dialogBox.shown.Count > before + 2);

@@ -40,9 +40,10 @@ static class Host
         File.WriteAllText(Path.Combine(sprites, "broken.png"), "not an image either");
     }
 
-    public static RainWorldGame NewGame(string room = "bp_ai", ArenaSetup.GameTypeID type = null, bool devTools = false, params SlugcatStats.Name[] players)
+    public static RainWorldGame NewGame(string room = "bp_ai", ArenaSetup.GameTypeID type = null, bool devTools = false, bool shadowCats = false, params SlugcatStats.Name[] players)
     {
-        var game = new RainWorldGame(RainWorld, room, type ?? MoreSlugcats.MoreSlugcatsEnums.GameTypeID.Challenge, players.Length > 0 ? players : new[] { SlugcatStats.Name.Red });
+        var game = new RainWorldGame(RainWorld, room, type ?? MoreSlugcats.MoreSlugcatsEnums.GameTypeID.Challenge, players.Length > 0 ? players : new[] { SlugcatStats.Name.Red },
+            shadowCats ? new[] { ChallengeRequestsVol1.Enums.RoomEffect.SpawnShadowCats } : new RoomSettings.RoomEffect.Type[0]);
         game.devToolsActive = devTools;
         return game;
     }
@@ -61,6 +62,27 @@ static class Host
 
     public static Player Player(this RainWorldGame game, int i = 0) => (Player)game.Players[i].realizedCreature;
     public static Room Room(this RainWorldGame game) => game.world.abstractRooms[0].realizedRoom;
+
+    public static T[] All<T>(this RainWorldGame game) => game.Room().updateList.OfType<T>().ToArray();
+
+    /// <summary>A spear realized in the room the way the game realizes one.</summary>
+    public static Spear NewSpear(this RainWorldGame game, Vector2 pos)
+    {
+        var room = game.Room();
+        var spear = new AbstractSpear(game.world, null, room.GetWorldCoordinate(pos), game.GetNewID(), false);
+        room.abstractRoom.AddEntity(spear);
+        spear.RealizeInRoom();
+        return (Spear)spear.realizedObject;
+    }
+
+    /// <summary>From the intro's end to the given phase, through the console.</summary>
+    public static void AdvanceTo(this RainWorldGame game, BPOracleBehavior.Phase phase)
+    {
+        game.SkipIntro();
+        DevConsole.GameConsole.RunCommand("bp_advance");
+        game.RunUntil(() => Boss.phase == BPOracleBehavior.Phase.PhaseOneLasers);
+        while (Boss.phase != phase) DevConsole.GameConsole.RunCommand("bp_advance");
+    }
 
     public static BPOracleBehavior Boss => BPOracleBehavior.BEHAVIORREF != null && BPOracleBehavior.BEHAVIORREF.TryGetTarget(out var b) ? b : null;
 

@@ -178,14 +178,15 @@ public class RainWorldGame
     private bool eu;
     private int nextID;
 
-    /// <summary>Host side: an arena session of the given type in one room of the given name, its players spawned.</summary>
-    public RainWorldGame(RainWorld rainWorld, string roomName, ArenaSetup.GameTypeID gameType, params SlugcatStats.Name[] players)
+    /// <summary>Host side: an arena session of the given type in one room of the given name and effects, its players spawned.</summary>
+    public RainWorldGame(RainWorld rainWorld, string roomName, ArenaSetup.GameTypeID gameType, SlugcatStats.Name[] players, params RoomSettings.RoomEffect.Type[] effects)
     {
         this.rainWorld = rainWorld;
         world = new World(this);
         var abstractRoom = new AbstractRoom(roomName, 0, world);
         world.abstractRooms.Add(abstractRoom);
         abstractRoom.realizedRoom = new Room(this, world, abstractRoom, 50, 35);
+        foreach (var effect in effects) abstractRoom.realizedRoom.roomSettings.effects.Add(new RoomSettings.RoomEffect(effect, 1f, false));
         cameras = new[] { new RoomCamera(this, abstractRoom.realizedRoom) };
         var arena = new ArenaGameSession(this, gameType, players);
         session = arena;
