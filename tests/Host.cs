@@ -40,13 +40,9 @@ static class Host
         File.WriteAllText(Path.Combine(sprites, "broken.png"), "not an image either");
     }
 
-    public static RainWorldGame NewGame(string room = "bp_ai", ArenaSetup.GameTypeID type = null, bool devTools = false, bool shadowCats = false, params SlugcatStats.Name[] players)
-    {
-        var game = new RainWorldGame(RainWorld, room, type ?? MoreSlugcats.MoreSlugcatsEnums.GameTypeID.Challenge, players.Length > 0 ? players : new[] { SlugcatStats.Name.Red },
-            shadowCats ? new[] { ChallengeRequestsVol1.Enums.RoomEffect.SpawnShadowCats } : new RoomSettings.RoomEffect.Type[0]);
-        game.devToolsActive = devTools;
-        return game;
-    }
+    public static RainWorldGame NewGame(string room = "bp_ai", ArenaSetup.GameTypeID type = null, bool devTools = false, bool shadowCats = false, params SlugcatStats.Name[] players) =>
+        new RainWorldGame(RainWorld, room, type ?? MoreSlugcats.MoreSlugcatsEnums.GameTypeID.Challenge, players.Length > 0 ? players : new[] { SlugcatStats.Name.Red },
+            shadowCats ? new[] { ChallengeRequestsVol1.Enums.RoomEffect.SpawnShadowCats } : null, devTools);
 
     public static void Run(this RainWorldGame game, int frames)
     {

@@ -135,6 +135,7 @@ namespace ChallengeRequestsVol1.Scripts
 			boxBounds = new Rect(180, 40, 620, 620);
 			ancientBot = new AncientBot(player.mainBodyChunk.pos, new Color(1f, 0f, 0f), player, true);
 			oracle.room.AddObject(ancientBot);
+			if (oracle.room.game.devToolsActive) oracle.room.AddObject(new DebugDisplay(this));
 		}
 
 		public override void Update(bool eu)

@@ -250,14 +250,12 @@ namespace ChallengeRequestsVol1.Scripts
                         // otherwise.
                         if (shaderviewers.Any())
                         {
-                            for (int i = 0; i < room.drawableObjects.Count; i++)
+                            for (int i = room.drawableObjects.Count - 1; i >= 0; i--)
                             {
                                 if (room.drawableObjects[i] is DebugShaderViewer)
                                 {
-                                    // RemoveObject may take the entry out of drawableObjects, so
-                                    // the next line can then read a different index.
-                                    room.RemoveObject(room.drawableObjects[i] as DebugShaderViewer);
                                     (room.drawableObjects[i] as DebugShaderViewer).Destroy();
+                                    room.RemoveObject(room.drawableObjects[i] as DebugShaderViewer);
                                 }
                             }
                         }

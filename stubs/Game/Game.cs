@@ -179,14 +179,15 @@ public class RainWorldGame
     private int nextID;
 
     /// <summary>Host side: an arena session of the given type in one room of the given name and effects, its players spawned.</summary>
-    public RainWorldGame(RainWorld rainWorld, string roomName, ArenaSetup.GameTypeID gameType, SlugcatStats.Name[] players, params RoomSettings.RoomEffect.Type[] effects)
+    public RainWorldGame(RainWorld rainWorld, string roomName, ArenaSetup.GameTypeID gameType, SlugcatStats.Name[] players, RoomSettings.RoomEffect.Type[] effects = null, bool devToolsActive = false)
     {
         this.rainWorld = rainWorld;
+        this.devToolsActive = devToolsActive;
         world = new World(this);
         var abstractRoom = new AbstractRoom(roomName, 0, world);
         world.abstractRooms.Add(abstractRoom);
         abstractRoom.realizedRoom = new Room(this, world, abstractRoom, 50, 35);
-        foreach (var effect in effects) abstractRoom.realizedRoom.roomSettings.effects.Add(new RoomSettings.RoomEffect(effect, 1f, false));
+        foreach (var effect in effects ?? new RoomSettings.RoomEffect.Type[0]) abstractRoom.realizedRoom.roomSettings.effects.Add(new RoomSettings.RoomEffect(effect, 1f, false));
         cameras = new[] { new RoomCamera(this, abstractRoom.realizedRoom) };
         var arena = new ArenaGameSession(this, gameType, players);
         session = arena;
