@@ -118,11 +118,8 @@ namespace UnityEngine
         public static float Max(float a, float b) => Math.Max(a, b);
         public static float Abs(float v) => Math.Abs(v);
         public static float Sin(float v) => (float)Math.Sin(v);
-        public static float Cos(float v) => (float)Math.Cos(v);
         public static float Pow(float v, float p) => (float)Math.Pow(v, p);
-        public static float Sqrt(float v) => (float)Math.Sqrt(v);
         public static float Floor(float v) => (float)Math.Floor(v);
-        public static float Sign(float v) => v >= 0f ? 1f : -1f;
     }
 
     public static class Random

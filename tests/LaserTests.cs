@@ -59,6 +59,22 @@ public class LaserTests
         Assert.Contains(SoundID.Death_Lightning_Spark_Spontaneous, room.soundsPlayed);
     }
 
+    /// <summary>The player, held at a point, picks up a new spear there and throws it along x.</summary>
+    private static Spear ThrowNewSpear(RainWorldGame game, Func<Vector2> at, int x)
+    {
+        var player = game.Player();
+        player.Place(at());
+        var spear = game.NewSpear(player.mainBodyChunk.pos);
+        player.SetInput(pckp: true);
+        game.Run(1);
+        player.Place(at());
+        player.SetInput(x: x, thrw: true);
+        game.Run(1);
+        player.SetInput();
+        Assert.Equal(Weapon.Mode.Thrown, spear.mode);
+        return spear;
+    }
+
     private static int SpearsAfterImpacts(RainWorldGame game, int impacts, HashSet<Laser> counted)
     {
         var player = game.Player();
@@ -121,36 +137,20 @@ public class LaserTests
     public void ThrowsAtTheBossLowerItsShieldAndTheThirdLeavesItGrabbable()
     {
         var game = Host.NewGame();
-        var player = game.Player();
         game.AdvanceTo(Phase.PhaseThreeFlappy);
         game.RunUntil(() => Host.Boss.shieldLevel == 3);
         for (int throws = 1; throws <= 3; throws++)
         {
             Assert.True(Host.Boss.protection);
-            player.Place(Host.Boss.oracle.firstChunk.pos - new Vector2(100f, 0f));
-            game.NewSpear(player.mainBodyChunk.pos);
-            player.SetInput(pckp: true);
-            game.Run(1);
-            player.Place(Host.Boss.oracle.firstChunk.pos - new Vector2(100f, 0f));
-            player.SetInput(x: 1, thrw: true);
-            game.Run(1);
-            player.SetInput();
+            ThrowNewSpear(game, () => Host.Boss.oracle.firstChunk.pos - new Vector2(100f, 0f), 1);
             Assert.Equal(3 - throws, Host.Boss.shieldLevel);
         }
         Assert.False(Host.Boss.protection);
         Assert.True(Host.Boss.grabbable);
 
-        // A throw that misses the box leaves the shield alone.
-        var before = Host.Boss.oracle.stun;
-        player.Place(Host.Boss.oracle.firstChunk.pos - new Vector2(100f, 60f));
-        game.NewSpear(player.mainBodyChunk.pos);
-        player.SetInput(pckp: true);
-        game.Run(1);
-        player.Place(Host.Boss.oracle.firstChunk.pos - new Vector2(100f, 60f));
-        player.SetInput(x: 1, thrw: true);
-        game.Run(1);
-        Assert.Equal(0, Host.Boss.shieldLevel);
-        Assert.True(Host.Boss.oracle.stun < 60);
+        // A throw beside the box doesn't reach the boss (a hit on a bare shield would stun it).
+        ThrowNewSpear(game, () => Host.Boss.oracle.firstChunk.pos - new Vector2(100f, 60f), 1);
+        Assert.Equal(0, Host.Boss.oracle.stun);
     }
 
     [Fact]
@@ -169,15 +169,7 @@ public class LaserTests
                 game.Run(1);
                 copy = game.All<ShadowCat>().FirstOrDefault(c => c.startFrameDelay == 40)?.creature;
             }
-            var spear = game.NewSpear(b);
-            Assert.Equal(laser, spear is LaserSpear);
-            player.Place(b);
-            player.SetInput(pckp: true);
-            game.Run(1);
-            player.Place(b);
-            player.SetInput(x: -1, thrw: true);
-            game.Run(1);
-            player.SetInput();
+            Assert.Equal(laser, ThrowNewSpear(game, () => b, -1) is LaserSpear);
             for (int t = 0; t < 8; t++) { player.Place(b); game.Run(1); }
             Assert.Equal(!laser, copy.dead);
             Assert.False(player.dead);

@@ -112,4 +112,20 @@ public class ShadowCatTests
         Walk(game, 21, path);
         Assert.DoesNotContain(trails[0], game.Room().updateList);
     }
+
+    [Fact]
+    public void TheGravityPhaseMakesThreeCopiesAndItsEndKillsThem()
+    {
+        var game = Host.NewGame();
+        game.AdvanceTo(ChallengeRequestsVol1.Scripts.BPOracleBehavior.Phase.PhaseTwoGravity);
+        Walk(game, 280);
+        var cats = Host.Boss.shadowCats.ToArray();
+        Assert.Equal(new[] { 40, 80, 120 }, cats.Select(c => c.startFrameDelay));
+        var copy = cats[0].creature;
+        Assert.False(copy.dead);
+        DevConsole.GameConsole.RunCommand("bp_advance");
+        Assert.True(copy.dead);
+        Assert.Empty(Host.Boss.shadowCats);
+        Assert.False(game.Player().dead);
+    }
 }

@@ -57,7 +57,6 @@ public class Options
         {
             public Preset(string value, bool register = false) : base(value, register) { }
             public static readonly Preset None = new Preset("None", true);
-            public static readonly Preset KeyboardSinglePlayer = new Preset("KeyboardSinglePlayer", true);
         }
     }
 }
@@ -68,7 +67,6 @@ public class SlugcatStats
     {
         public Name(string value, bool register = false) : base(value, register) { }
         public static readonly Name White = new Name("White", true);
-        public static readonly Name Yellow = new Name("Yellow", true);
         public static readonly Name Red = new Name("Red", true);
     }
 
@@ -82,7 +80,6 @@ public class ArenaSetup
     {
         public GameTypeID(string value, bool register = false) : base(value, register) { }
         public static readonly GameTypeID Competitive = new GameTypeID("Competitive", true);
-        public static readonly GameTypeID Sandbox = new GameTypeID("Sandbox", true);
     }
 
     public class GameTypeSetup

@@ -171,7 +171,7 @@ public class PhysicalObject : UpdatableAndDeletable
 {
     public class BodyChunkConnection
     {
-        public enum Type { Normal, Pull, Push }
+        public enum Type { Normal }
 
         public BodyChunk chunk1, chunk2;
         public float distance, elasticity, weightSymmetry;
@@ -485,7 +485,6 @@ public class Player : Creature
 public class GenericBodyPart
 {
     public Vector2 pos, lastPos, vel;
-    public float rad;
 
     internal void Follow(Vector2 target)
     {
@@ -529,7 +528,6 @@ public class PlayerGraphics : GraphicsModule
 
     public static Color DefaultSlugcatColor(SlugcatStats.Name i)
     {
-        if (i == SlugcatStats.Name.Yellow) return new Color(1f, 1f, 0.45f);
         if (i == SlugcatStats.Name.Red) return new Color(1f, 0.45f, 0.45f);
         if (i == MoreSlugcats.MoreSlugcatsEnums.SlugcatStatsName.Artificer) return new Color(0.44f, 0.8f, 0.3f);
         if (i == MoreSlugcats.MoreSlugcatsEnums.SlugcatStatsName.Spear) return new Color(0.31f, 0.18f, 0.41f);

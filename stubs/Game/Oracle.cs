@@ -10,7 +10,6 @@ public class Oracle : PhysicalObject
     {
         public OracleID(string value, bool register = false) : base(value, register) { }
         public static readonly OracleID SS = new OracleID("SS", true);
-        public static readonly OracleID SL = new OracleID("SL", true);
     }
 
     /// <summary>The arm's corner positions are the room's inner corners: 0 top-left, 1 top-right, 2 bottom-right, 3 bottom-left.</summary>
@@ -172,7 +171,6 @@ public class Conversation
     public class ID : ExtEnum<ID>
     {
         public ID(string value, bool register = false) : base(value, register) { }
-        public static readonly ID None = new ID("None", true);
     }
 
     public class TextEvent : DialogueEvent
