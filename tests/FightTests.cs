@@ -55,6 +55,12 @@ public class FightTests
         Assert.Equal(2, Host.Boss.oracle.grabbedBy.Count);
         Assert.Equal(6f, Host.Boss.oracle.health);
         Assert.Equal(BPOracleBehavior.Phase.Convo, Host.Boss.phase);
+
+        // A boss that stops being grabbable is let go.
+        DevConsole.GameConsole.RunCommand("bp_advance");
+        Assert.NotEmpty(Host.Boss.oracle.grabbedBy);
+        game.Run(1);
+        Assert.Empty(Host.Boss.oracle.grabbedBy);
     }
 
     [Fact]
