@@ -16,6 +16,7 @@ using ChallengeRequestsVol1;
 public class Plugin : BaseUnityPlugin
 {
     private bool IsInit;
+    private bool echoing;
 
     private void OnEnable()
     {
@@ -124,8 +125,12 @@ public class Plugin : BaseUnityPlugin
 // Debug MES
     private void WriteLogToFile(string condition, string stackTrace, LogType type)
     {
-        // Every Unity log message is echoed back through Debug.Log with its type prefixed.
-        Debug.Log($"[{type}] {condition}");
+        // Every Unity log message is echoed back through Debug.Log with its type prefixed; the
+        // echo itself is not echoed again.
+        if (echoing) return;
+        echoing = true;
+        try { Debug.Log($"[{type}] {condition}"); }
+        finally { echoing = false; }
     }
 
     // Reset Memory
