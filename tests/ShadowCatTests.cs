@@ -24,20 +24,27 @@ public class ShadowCatTests
         game.All<ShadowCat>().OrderBy(c => c.startFrameDelay).Select(c => c.creature).ToArray();
 
     [Fact]
-    public void TheSpawnersCopiesAppearOnScheduleAndReplayTheOwnersPath()
+    public void TheSpawnersCopiesAppearOnScheduleAndReplayTheOwnersPathAndInput()
     {
         var game = Host.NewGame("arena", shadowCats: true);
         var owner = game.Player();
         var appeared = new Dictionary<int, int>();
         var path = new List<Vector2>();
+        var inputs = new List<int>();
+        var random = new System.Random(1);
         while (path.Count < 400)
         {
+            inputs.Add(random.Next(3) - 1);
+            owner.SetInput(x: inputs[^1]);
             Walk(game, 1, path);
             var cats = game.All<ShadowCat>();
             foreach (var cat in cats)
                 if (cat.creature != null && !appeared.ContainsKey(cat.startFrameDelay)) appeared[cat.startFrameDelay] = path.Count;
             foreach (var cat in cats.Where(c => c.creature != null && appeared[c.startFrameDelay] < path.Count))
+            {
                 Assert.True(Vector2.Distance(cat.creature.mainBodyChunk.lastPos, path[path.Count - 1 - cat.startFrameDelay - 1]) < 0.01f);
+                Assert.Equal(inputs[inputs.Count - 1 - cat.startFrameDelay], cat.creature.input[0].x);
+            }
         }
         Assert.Equal(new Dictionary<int, int> { [40] = 242, [80] = 282, [120] = 322 }, appeared);
         Assert.False(owner.dead);

@@ -269,9 +269,8 @@ internal class ShadowCat : UpdatableAndDeletable
 	{
 		public PlayerRecord(Player player)
 		{
-			// The input array is shared rather than copied, so a record sees later changes made to
-			// that same array.
-			inputPackage = player.input;
+			// The input history is copied, so a record keeps the input of the tick it was taken on.
+			inputPackage = (Player.InputPackage[])player.input.Clone();
 			animationIndex = player.animation;
 			animationFrame = player.animationFrame;
 			bodyModeIndex = player.bodyMode;
