@@ -33,6 +33,8 @@ public class FightTests
         Release(game, player);
 
         game.SkipIntro();
+        HoldPickupOnBoss(game, player, 20);                 // a let-go of pickup starts the count anew
+        Release(game, player);
         HoldPickupOnBoss(game, player, 39);
         Assert.Equal(2, Host.Boss.oracle.grabbedBy.Count);  // both hands
         Assert.Equal(6f, Host.Boss.oracle.health);

@@ -293,8 +293,8 @@ namespace ChallengeRequestsVol1.Scripts
 
 
             // Inserts a check right after the SlugcatCanMaul false branch. If the player holds an
-            // oracle, the custom maul runs and the jump to the method's last label skips the
-            // vanilla maul. The match throws if the vanilla pattern is absent.
+            // oracle, the custom maul runs, and when it takes the tick the jump to the method's last
+            // label skips the vanilla maul. The match throws if the vanilla pattern is absent.
             IL.Player.GrabUpdate += il =>
             {
                 ILCursor c = new ILCursor(il);
@@ -314,8 +314,8 @@ namespace ChallengeRequestsVol1.Scripts
                 c.EmitDelegate<Func<Player, bool, bool>>((Player player, bool eu) =>
                 {
                     bool isgrabbingiterator = false;
-                    // The maul path runs for any grabbed Oracle, not only the boss, and it returns
-                    // true even if PlayerMaulIterator declines.
+                    // The maul path runs for any grabbed Oracle, not only the boss; when
+                    // PlayerMaulIterator declines, the vanilla grab update goes on.
                     foreach (var grasp in player.grasps)
                     {
                         if (grasp == null)
@@ -329,8 +329,7 @@ namespace ChallengeRequestsVol1.Scripts
                     }
                     if (isgrabbingiterator)
                     {
-                        PlayerMaulIterator(player, eu);
-                        return true;
+                        return PlayerMaulIterator(player, eu);
                     }
                     else
                     {
