@@ -224,13 +224,13 @@ namespace ChallengeRequestsVol1.Scripts
                 if (lightningMachine != null)
                 {
                     // rawStress is 0 at stress 12 and 1 once stress has decayed to 1. Spark chance
-                    // therefore runs from 0.70 down to 0 while screen shake grows from 0 to 2 as
-                    // the stress fades.
+                    // therefore runs from 0.70 down to 0 and screen shake from 2 down to 0 as the
+                    // stress fades.
                     float rawStress = Mathf.InverseLerp(12, 1, stressMultiplier);
                     lightningMachine.startPoint = new Vector2(Mathf.Lerp(oracle.firstChunk.pos.x, 150f, rawStress * 2 - 2), oracle.firstChunk.pos.y);
                     lightningMachine.endPoint = new Vector2(Mathf.Lerp(oracle.firstChunk.pos.x, 150f, rawStress * 2 - 2), oracle.firstChunk.pos.y + 10);
                     lightningMachine.chance = Mathf.Lerp(0f, 0.70f, Mathf.Lerp(1f, 0f, rawStress));
-                    oracle.room.game.cameras[0].ScreenMovement(null, Vector2.zero, Mathf.Lerp(0f, 2f, rawStress));
+                    oracle.room.game.cameras[0].ScreenMovement(null, Vector2.zero, Mathf.Lerp(2f, 0f, rawStress));
                 }
             }
             else
