@@ -22,13 +22,13 @@ internal class ShadowCat : UpdatableAndDeletable
 
 	public WorldCoordinate pos;
 
-	public ShadowCat.ShadowSpawnEffect spawnEffect;
+	public ShadowSpawnEffect spawnEffect;
 
 	public GraphicsTrail trail;
 
 	public static ConditionalWeakTable<Player, ShadowCat> GLOBALSHADOWCATS = new();
 
-	public List<ShadowCat.PlayerRecord> records = new();
+	public List<PlayerRecord> records = new();
 
 	public int trailStep;
 
@@ -53,7 +53,7 @@ internal class ShadowCat : UpdatableAndDeletable
 		{
 			return;
 		}
-		spawnEffect = new ShadowCat.ShadowSpawnEffect(room, this);
+		spawnEffect = new ShadowSpawnEffect(room, this);
 		room.AddObject(spawnEffect);
 	}
 
@@ -93,7 +93,7 @@ internal class ShadowCat : UpdatableAndDeletable
 		// One record is queued per tick, including during the delay, so the replay lags the player
 		// by exactly startFrameDelay ticks; with a delay of 40 the copy shows where the player was
 		// 40 ticks earlier.
-		records.Add(new ShadowCat.PlayerRecord(owner));
+		records.Add(new PlayerRecord(owner));
 		// While counting down nothing is dequeued, so the queue grows by one per tick until the
 		// copy spawns; after that it adds one and removes one per tick and stays at that length.
 		if (frameDelay > 0)
@@ -127,7 +127,7 @@ internal class ShadowCat : UpdatableAndDeletable
 			abstractCreature.realizedCreature.CollideWithTerrain = false;
 			creature = abstractCreature.realizedCreature as Player;
 			creature.glowing = true;
-			creature.controller = new ShadowCat.RecordController(this);
+			creature.controller = new RecordController(this);
 			// The input history is filled with neutral packages so code reading earlier entries
 			// never finds null before real input arrives.
 			creature.input = new Player.InputPackage[10];
@@ -137,7 +137,7 @@ internal class ShadowCat : UpdatableAndDeletable
 			}
 			// Maps the copy back to its ShadowCat so other code can recognise it; the weak table
 			// lets the entry go once the copy is collected.
-			ShadowCat.GLOBALSHADOWCATS.Add(creature, this);
+			GLOBALSHADOWCATS.Add(creature, this);
 			room.PlaySound(SoundID.SS_AI_Give_The_Mark_Boom, 0f, 1f, 1f);
 			creature.room.AddObject(new ShockWave(creature.mainBodyChunk.pos, 100f, 0.07f, 6, false));
 			creature.room.AddObject(new Explosion.ExplosionLight(creature.mainBodyChunk.pos, 230f, 1f, 3, new Color(1f, 1f, 1f)));
@@ -148,7 +148,7 @@ internal class ShadowCat : UpdatableAndDeletable
 		{
 			if (trail == null && creature.graphicsModule != null)
 			{
-				trail = new GraphicsTrail(creature, (creature.graphicsModule as PlayerGraphics)!);
+				trail = new GraphicsTrail(creature, creature.graphicsModule as PlayerGraphics);
 				room.AddObject(trail);
 			}
 			// A copy killed by something else still bursts and ends this ShadowCat.
@@ -162,8 +162,8 @@ internal class ShadowCat : UpdatableAndDeletable
 			{
 				// Apply the oldest record before removing it, because the controller reads the
 				// same head record for input.
-				ApplyRecord(records.First<ShadowCat.PlayerRecord>());
-				records.Remove(records.First<ShadowCat.PlayerRecord>());
+				ApplyRecord(records.First());
+				records.Remove(records.First());
 			}
 			// Anything holding the copy is forced to let go each tick it grabs, with a zap to show
 			// it.
@@ -205,7 +205,7 @@ internal class ShadowCat : UpdatableAndDeletable
 	/// </summary>
 	public bool LegalToSpawn(Player owner)
 	{
-		return owner != null && owner.room != null && !owner.dead && !base.slatedForDeletetion;
+		return owner != null && owner.room != null && !owner.dead && !slatedForDeletetion;
 	}
 
 	public void Pop()
@@ -222,7 +222,7 @@ internal class ShadowCat : UpdatableAndDeletable
 		creature.Destroy();
 	}
 
-	private void ApplyRecord(ShadowCat.PlayerRecord playerRecord)
+	private void ApplyRecord(PlayerRecord playerRecord)
 	{
 		creature.animation = playerRecord.animationIndex;
 		creature.animationFrame = playerRecord.animationFrame;
@@ -258,7 +258,7 @@ internal class ShadowCat : UpdatableAndDeletable
 			}
 			// Reads the record ApplyRecord is about to consume, so the copy gets the input that
 			// matches the pose it is set to; this throws if the queue is empty.
-			Player.InputPackage inputPackage = shadowCat.records.First<ShadowCat.PlayerRecord>().inputPackage[0];
+			Player.InputPackage inputPackage = shadowCat.records.First().inputPackage[0];
 			inputPackage.gamePad = false;
 			inputPackage.controllerType = Options.ControlSetup.Preset.None;
 			return inputPackage;
@@ -362,7 +362,7 @@ internal class ShadowCat : UpdatableAndDeletable
 				Destroy();
 				return;
 			}
-			pos = new Vector2((float)shadowCat.pos.x, (float)shadowCat.pos.y);
+			pos = new Vector2(shadowCat.pos.x, shadowCat.pos.y);
 		}
 
 		public override void InitiateSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam)
