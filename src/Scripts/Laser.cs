@@ -75,11 +75,11 @@ namespace ChallengeRequestsVol1.Scripts
                 this.postLife++;
                 // Hit box is a rectangle 2.5 * width wide and 400 long from startPos. With width
                 // 20 that is 50 by 400.
-                Vector2 vector = Custom.PerpendicularVector(Custom.DegToVec(this.dir)).normalized;
-                Vector2 v1 = this.startPos + vector * this.width * 1.25f;
-                Vector2 v2 = this.startPos - vector * this.width * 1.25f;
-                Vector2 v3 = this.startPos + Custom.DegToVec(this.dir) * 400f - vector * this.width * 1.25f;
-                Vector2 v4 = this.startPos + Custom.DegToVec(this.dir) * 400f + vector * this.width * 1.25f;
+                Vector2 perpendicular = Custom.PerpendicularVector(Custom.DegToVec(this.dir)).normalized;
+                Vector2 v1 = this.startPos + perpendicular * this.width * 1.25f;
+                Vector2 v2 = this.startPos - perpendicular * this.width * 1.25f;
+                Vector2 v3 = this.startPos + Custom.DegToVec(this.dir) * 400f - perpendicular * this.width * 1.25f;
+                Vector2 v4 = this.startPos + Custom.DegToVec(this.dir) * 400f + perpendicular * this.width * 1.25f;
                 if(Custom.PointInPoly4(this.owner.player.firstChunk.pos,v1,v2,v3,v4)) //Kill player if in path
                 {
                     // The push applies on every firing tick, but death waits until postLife
@@ -122,27 +122,27 @@ namespace ChallengeRequestsVol1.Scripts
             Vector2 v = Vector2.Lerp(this.lastPos, this.startPos, timeStacker) - camPos;
             // p falls from 1 to 0 during the wind-up, so the guides close in and the core widens
             // toward firing.
-            float p = (float)this.life / (float)this.lifeTime;
+            float p = (float)this.life / this.lifeTime;
             // Guide sprites start 1.5 * width either side of the core and converge onto it.
             // hideGuides keeps them at the centre.
-            float num = Custom.LerpBackEaseOut(0f, this.hideGuides ? 0f : this.width * 1.5f, p);
-            float num2 = Custom.LerpBackEaseOut(this.width * 0.75f, 0f, p);
+            float guideOffset = Custom.LerpBackEaseOut(0f, this.hideGuides ? 0f : this.width * 1.5f, p);
+            float coreWidth = Custom.LerpBackEaseOut(this.width * 0.75f, 0f, p);
             if(this.postLife > 0)
             {
                 // While firing, the core shrinks over ten ticks using postLife / 10 in place of p.
-                num2 = Custom.LerpElasticEaseOut(this.width * 0.75f, 0f, (float)this.postLife / 10f);
+                coreWidth = Custom.LerpElasticEaseOut(this.width * 0.75f, 0f, this.postLife / 10f);
             }
-            float num3 = Custom.LerpBackEaseOut(2f, 0f, p);
-            Vector2 vector = Custom.PerpendicularVector(Custom.DegToVec(this.dir)).normalized;
+            float guideWidth = Custom.LerpBackEaseOut(2f, 0f, p);
+            Vector2 perpendicular = Custom.PerpendicularVector(Custom.DegToVec(this.dir)).normalized;
             sLeaser.sprites[0].x = v.x;
             sLeaser.sprites[0].y = v.y;
-            sLeaser.sprites[0].scaleX = num2 / sLeaser.sprites[0].element.sourceRect.width;
-            sLeaser.sprites[1].x = Mathf.Floor(v.x + vector.x * num);
-            sLeaser.sprites[1].y = v.y + vector.y * num;
-            sLeaser.sprites[1].scaleX = num3 / sLeaser.sprites[1].element.sourceRect.width;
-            sLeaser.sprites[2].x = Mathf.Floor(v.x - vector.x * num);
-            sLeaser.sprites[2].y = v.y - vector.y * num;
-            sLeaser.sprites[2].scaleX = num3 / sLeaser.sprites[2].element.sourceRect.width;
+            sLeaser.sprites[0].scaleX = coreWidth / sLeaser.sprites[0].element.sourceRect.width;
+            sLeaser.sprites[1].x = Mathf.Floor(v.x + perpendicular.x * guideOffset);
+            sLeaser.sprites[1].y = v.y + perpendicular.y * guideOffset;
+            sLeaser.sprites[1].scaleX = guideWidth / sLeaser.sprites[1].element.sourceRect.width;
+            sLeaser.sprites[2].x = Mathf.Floor(v.x - perpendicular.x * guideOffset);
+            sLeaser.sprites[2].y = v.y - perpendicular.y * guideOffset;
+            sLeaser.sprites[2].scaleX = guideWidth / sLeaser.sprites[2].element.sourceRect.width;
             sLeaser.sprites[0].rotation = this.dir;
             sLeaser.sprites[1].rotation = this.dir;
             sLeaser.sprites[2].rotation = this.dir;
@@ -179,31 +179,31 @@ namespace ChallengeRequestsVol1.Scripts
         {
             // The trace runs 1200 units, three times the kill length, so the bolt reaches walls
             // beyond the hit box.
-            Vector2 v2 = this.startPos + Custom.DegToVec(this.dir) * 1200f;    // Spawn visual effect where its gonna hit terrain.
-            Vector2 v3 = Custom.DegToVec(Custom.AimFromOneVectorToAnother(this.startPos, v2));
-            var nt = SharedPhysics.RayTraceTilesForTerrainReturnFirstSolid(this.room, startPos, v2);
-            if(nt != null)
+            Vector2 traceEnd = this.startPos + Custom.DegToVec(this.dir) * 1200f;    // Spawn visual effect where its gonna hit terrain.
+            Vector2 direction = Custom.DegToVec(Custom.AimFromOneVectorToAnother(this.startPos, traceEnd));
+            var hitTile = SharedPhysics.RayTraceTilesForTerrainReturnFirstSolid(this.room, startPos, traceEnd);
+            if(hitTile != null)
             {
                 // Backs the end point 7 units off the tile centre toward the beam origin so the
                 // effect sits on the wall face.
-                Vector2 v = this.room.MiddleOfTile(nt.Value) - v3 * 7f;
-                LightningBolt lightningBolt = new LightningBolt(startPos, v, 0, this.width / 60f, 2f, 0f, 0.969f, false);
+                Vector2 impactPos = this.room.MiddleOfTile(hitTile.Value) - direction * 7f;
+                LightningBolt lightningBolt = new LightningBolt(startPos, impactPos, 0, this.width / 60f, 2f, 0f, 0.969f, false);
                 lightningBolt.intensity = 1f;
                 this.room.AddObject(lightningBolt);
-                this.room.PlaySound(SoundID.Death_Lightning_Spark_Spontaneous, v, 0.4f, 1.4f - UnityEngine.Random.value * 0.4f);
-                this.room.AddObject(new LightningMachine.Impact(v, 16f, Color.white, true));
+                this.room.PlaySound(SoundID.Death_Lightning_Spark_Spontaneous, impactPos, 0.4f, 1.4f - UnityEngine.Random.value * 0.4f);
+                this.room.AddObject(new LightningMachine.Impact(impactPos, 16f, Color.white, true));
 
                 // Spears only drop in the last two phases. The counter leaves other phases
                 // untouched.
-                if(this.owner != null && this.owner is BPOracleBehavior && (((owner as BPOracleBehavior).phase == BPOracleBehavior.Phase.PhaseThreeFlappy) || ((owner as BPOracleBehavior).phase == BPOracleBehavior.Phase.PhaseFourAllIn)))
+                if(this.owner is BPOracleBehavior behavior && (behavior.phase == BPOracleBehavior.Phase.PhaseThreeFlappy || behavior.phase == BPOracleBehavior.Phase.PhaseFourAllIn))
                 {
-                    Scripts.Laser.laserCounter++;
-                    if(Scripts.Laser.laserCounter >= 3)
+                    laserCounter++;
+                    if(laserCounter >= 3)
                     {
-                        Scripts.Laser.laserCounter = 0;
+                        laserCounter = 0;
                         // Spawns the spear 95% of the way to the wall, just short of the impact
                         // point.
-                        AbstractSpear abstractSpear = new AbstractSpear(this.owner.oracle.room.world, null, this.owner.oracle.room.GetWorldCoordinate(Vector2.Lerp(startPos,v,0.95f)), this.owner.oracle.room.game.GetNewID(), true);
+                        AbstractSpear abstractSpear = new AbstractSpear(this.owner.oracle.room.world, null, this.owner.oracle.room.GetWorldCoordinate(Vector2.Lerp(startPos,impactPos,0.95f)), this.owner.oracle.room.game.GetNewID(), true);
                         this.owner.oracle.room.abstractRoom.AddEntity(abstractSpear);
                         abstractSpear.RealizeInRoom();
                     }

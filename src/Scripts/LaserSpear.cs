@@ -44,10 +44,9 @@ namespace ChallengeRequestsVol1.Scripts
                 }
                 if (hasHorizontalBeamState)
                 {
-                    base.resetHorizontalBeamState();
-                    // Assigns a stuck-in-wall value after resetting the beam state. The zero
-                    // vector is the value being set.
-                    stuckInWall = new Vector2?(default(Vector2));
+                    resetHorizontalBeamState();
+                    // Marks the spear as stuck at the zero vector after resetting the beam state.
+                    stuckInWall = Vector2.zero;
                 }
                 ChangeMode(Weapon.Mode.Free);
                 Destroy();
@@ -103,30 +102,30 @@ namespace ChallengeRequestsVol1.Scripts
         public override void DrawSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos)
         {
             base.DrawSprites(sLeaser, rCam, timeStacker, camPos);
-            Vector2 vector = Vector2.Lerp(firstChunk.lastPos, firstChunk.pos, timeStacker);
+            Vector2 drawPos = Vector2.Lerp(firstChunk.lastPos, firstChunk.pos, timeStacker);
             if(vibrate > 0)
             {
-                vector += Custom.DegToVec(UnityEngine.Random.value * 360f) * 2f * UnityEngine.Random.value;
+                drawPos += Custom.DegToVec(UnityEngine.Random.value * 360f) * 2f * UnityEngine.Random.value;
             }
-            Vector3 vector2 = Vector3.Slerp(lastRotation, rotation, timeStacker);
+            Vector3 drawRotation = Vector3.Slerp(lastRotation, rotation, timeStacker);
             for (int i = 0; i < sLeaser.sprites.Length; i++)
             {
-                sLeaser.sprites[i].x = vector.x - camPos.x;
-                sLeaser.sprites[i].y = vector.y - camPos.y;
+                sLeaser.sprites[i].x = drawPos.x - camPos.x;
+                sLeaser.sprites[i].y = drawPos.y - camPos.y;
                 // 0.85 moves the pivot toward the tip when pivotAtTip is set; otherwise the spear
                 // pivots at its centre.
                 sLeaser.sprites[i].anchorY = Mathf.Lerp(lastPivotAtTip ? 0.85f : 0.5f, pivotAtTip ? 0.85f : 0.5f, timeStacker);
-                sLeaser.sprites[i].rotation = Custom.AimFromOneVectorToAnother(new Vector2(0, 0), vector2);
+                sLeaser.sprites[i].rotation = Custom.AimFromOneVectorToAnother(new Vector2(0, 0), drawRotation);
             }
             sLeaser.sprites[0].color = Color.white;
             // Hue runs from 1 down to 0 as lifetime expires. At 180 of 360 ticks the hue is 0.5.
-            sLeaser.sprites[1].color = Custom.HSL2RGB((float)this.lifetime/(float)this.life, 0.64f, 0.64f);
+            sLeaser.sprites[1].color = Custom.HSL2RGB((float)this.lifetime/this.life, 0.64f, 0.64f);
         }
         public override void ApplyPalette(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, RoomPalette palette)
         {
             base.ApplyPalette(sLeaser, rCam, palette);
             sLeaser.sprites[0].color = Color.white;
-            sLeaser.sprites[1].color = Custom.HSL2RGB((float)this.lifetime / (float)this.life, 0.64f, 0.64f);
+            sLeaser.sprites[1].color = Custom.HSL2RGB((float)this.lifetime / this.life, 0.64f, 0.64f);
         }
         public override bool HitSomething(SharedPhysics.CollisionResult result, bool eu)
         {
@@ -142,18 +141,18 @@ namespace ChallengeRequestsVol1.Scripts
             base.Thrown(thrownBy, thrownPos, firstFrameTraceFromPos, throwDir, frc, eu);
             // Tripled launch speed combined with ThrowPowerFactor 3.5 gives a very fast throw.
             this.firstChunk.vel *= 3f;
-            Vector2 v2 = thrownPos + throwDir.ToVector2() * 1200f;    // Spawn visual effect where its gonna hit terrain.
-            Vector2 v3 = Custom.DegToVec(Custom.AimFromOneVectorToAnother(thrownPos, v2));
-            var nt = SharedPhysics.RayTraceTilesForTerrainReturnFirstSolid(this.room, thrownPos, v2);
-            if (nt != null)
+            Vector2 traceEnd = thrownPos + throwDir.ToVector2() * 1200f;    // Spawn visual effect where its gonna hit terrain.
+            Vector2 direction = Custom.DegToVec(Custom.AimFromOneVectorToAnother(thrownPos, traceEnd));
+            var hitTile = SharedPhysics.RayTraceTilesForTerrainReturnFirstSolid(this.room, thrownPos, traceEnd);
+            if (hitTile != null)
             {
-                Vector2 v = this.room.MiddleOfTile(nt.Value) - v3 * 7f;
+                Vector2 impactPos = this.room.MiddleOfTile(hitTile.Value) - direction * 7f;
                 // Same terrain-trace effect as the beam impact, with a fixed bolt width.
-                LightningBolt lightningBolt = new LightningBolt(thrownPos, v, 0, 0.6f / 7.2f, 2f, 0f, 0.969f, false);
+                LightningBolt lightningBolt = new LightningBolt(thrownPos, impactPos, 0, 0.6f / 7.2f, 2f, 0f, 0.969f, false);
                 lightningBolt.intensity = 1f;
                 this.room.AddObject(lightningBolt);
-                this.room.PlaySound(SoundID.Death_Lightning_Spark_Spontaneous, v, 0.4f, 1.4f - UnityEngine.Random.value * 0.4f);
-                this.room.AddObject(new LightningMachine.Impact(v, 16f, Color.white, true));
+                this.room.PlaySound(SoundID.Death_Lightning_Spark_Spontaneous, impactPos, 0.4f, 1.4f - UnityEngine.Random.value * 0.4f);
+                this.room.AddObject(new LightningMachine.Impact(impactPos, 16f, Color.white, true));
             }
             var oracleinroom = GetOracleInRoom();
             if (oracleinroom == null)
@@ -162,17 +161,17 @@ namespace ChallengeRequestsVol1.Scripts
             }
             // Damage box matches the beam's at width 20: 50 wide by 400 long along the throw
             // direction. It is checked only once, at throw time.
-            Vector2 vector = Custom.PerpendicularVector(v3).normalized;
-            Vector2 v1 = thrownPos + vector * 20 * 1.25f;
-            Vector2 v4 = thrownPos - vector * 20 * 1.25f;
-            Vector2 v5 = thrownPos + throwDir.ToVector2() * 400f - vector * 20 * 1.25f;
-            Vector2 v6 = thrownPos + throwDir.ToVector2() * 400f + vector * 20 * 1.25f;
-            if (Custom.PointInPoly4(oracleinroom.bodyChunks[0].pos, v1, v4, v5, v6)) //Do damage to oracle if in path.
+            Vector2 perpendicular = Custom.PerpendicularVector(direction).normalized;
+            Vector2 v1 = thrownPos + perpendicular * 20 * 1.25f;
+            Vector2 v2 = thrownPos - perpendicular * 20 * 1.25f;
+            Vector2 v3 = thrownPos + throwDir.ToVector2() * 400f - perpendicular * 20 * 1.25f;
+            Vector2 v4 = thrownPos + throwDir.ToVector2() * 400f + perpendicular * 20 * 1.25f;
+            if (Custom.PointInPoly4(oracleinroom.bodyChunks[0].pos, v1, v2, v3, v4)) //Do damage to oracle if in path.
             {
-                oracleinroom.bodyChunks[0].vel = v3 * 16f;
-                if (oracleinroom.oracleBehavior is BPOracleBehavior)
+                oracleinroom.bodyChunks[0].vel = direction * 16f;
+                if (oracleinroom.oracleBehavior is BPOracleBehavior behavior)
                 {
-                    (oracleinroom.oracleBehavior as BPOracleBehavior).Violence(this);
+                    behavior.Violence(this);
                 }
             }
         }
@@ -184,9 +183,9 @@ namespace ChallengeRequestsVol1.Scripts
             {
                 foreach (PhysicalObject physicalObject in list)
                 {
-                    if (physicalObject is Oracle)
+                    if (physicalObject is Oracle oracle)
                     {
-                        return (physicalObject as Oracle);
+                        return oracle;
                     }
                 }
             }
@@ -197,8 +196,7 @@ namespace ChallengeRequestsVol1.Scripts
         {
             get
             {
-                
-                return (3.5f);
+                return 3.5f;
             }
         }
     }
