@@ -1,7 +1,6 @@
 using MonoMod.Cil;
 using MonoMod.RuntimeDetour;
 using static ChallengeRequestsVol1.Enums;
-using static ChallengeRequestsVol1.Scripts.Hooks;
 using System.Linq;
 using System.Reflection;
 using Mono.Cecil.Cil;
@@ -132,12 +131,11 @@ namespace ChallengeRequestsVol1.Scripts
                     return Player.ObjectGrabability.CantGrab;
                 }
 
-                if (obj is Oracle && (obj as Oracle).oracleBehavior is BPOracleBehavior)
+                if (obj is Oracle oracle && oracle.oracleBehavior is BPOracleBehavior behavior)
                 {
-                    
                     // The boss takes two hands, and only while its behavior reports grabbable;
                     // otherwise the normal rule applies.
-                    if (((obj as Oracle).oracleBehavior as BPOracleBehavior).grabbable)
+                    if (behavior.grabbable)
                     {
                         return Player.ObjectGrabability.TwoHands;
                     }
@@ -172,13 +170,13 @@ namespace ChallengeRequestsVol1.Scripts
                 ShadowCat shadowCreature = GetShadowCatCreature(self);
                 // Contact only kills when the other object is this copy's own owner and the copy
                 // is alive. The copy is then destroyed, so it can kill once.
-                if (shadowCreature != null && otherObject is Player && shadowCreature.owner == otherObject && shadowCreature.creature != null && !shadowCreature.creature.dead)
+                if (shadowCreature != null && otherObject is Player owner && shadowCreature.owner == owner && shadowCreature.creature != null && !shadowCreature.creature.dead)
                 {
                     self.room.AddObject(new ShockWave(otherObject.bodyChunks[otherChunk].pos, 100f, 0.07f, 9, false));
                     // InverseLerp(-0.05, 15, 7) is about 0.47, a fixed flash strength.
                     self.room.AddObject(new ZapCoil.ZapFlash(otherObject.bodyChunks[otherChunk].pos, UnityEngine.Mathf.InverseLerp(-0.05f, 15f, 7f)));
                     self.room.PlaySound(SoundID.Zapper_Zap, 0f, 1f, 1f);
-                    (otherObject as Player).Die();
+                    owner.Die();
                     shadowCreature.Destroy();
                 }
             };
@@ -186,11 +184,10 @@ namespace ChallengeRequestsVol1.Scripts
             {
                 orig(self, timeStacker, rCam, camPos);
 
-                // The pattern already proves pgraphics is not null; the extra test is redundant.
-                if (self.drawableObject is PlayerGraphics pgraphics && pgraphics != null)
+                if (self.drawableObject is PlayerGraphics pgraphics)
                 {
                     ShadowCat shadowcat = GetShadowCatCreature(pgraphics.player);
-                    if (shadowcat != null && shadowcat.creature != null && shadowcat.creature != null)
+                    if (shadowcat != null && shadowcat.creature != null)
                     {
                         Color color = SlugColor(shadowcat, rCam);
 
@@ -252,10 +249,10 @@ namespace ChallengeRequestsVol1.Scripts
                         {
                             for (int i = room.drawableObjects.Count - 1; i >= 0; i--)
                             {
-                                if (room.drawableObjects[i] is DebugShaderViewer)
+                                if (room.drawableObjects[i] is DebugShaderViewer viewer)
                                 {
-                                    (room.drawableObjects[i] as DebugShaderViewer).Destroy();
-                                    room.RemoveObject(room.drawableObjects[i] as DebugShaderViewer);
+                                    viewer.Destroy();
+                                    room.RemoveObject(viewer);
                                 }
                             }
                         }
@@ -511,7 +508,7 @@ namespace ChallengeRequestsVol1.Scripts
                 {
                     grasp = 1;
                 }
-                if (player.input[0].pckp && player.grasps[grasp] != null && player.grasps[grasp].grabbed is Oracle && (Hooks.CanMaulIterator(player, player.grasps[grasp].grabbed as Oracle) || player.maulTimer > 0))
+                if (player.input[0].pckp && player.grasps[grasp] != null && player.grasps[grasp].grabbed is Oracle && (CanMaulIterator(player, player.grasps[grasp].grabbed as Oracle) || player.maulTimer > 0))
                 {
                     player.maulTimer++;
                     IteratorMaulingUpdate(player, grasp);
@@ -546,8 +543,8 @@ namespace ChallengeRequestsVol1.Scripts
                             // but stays within 8 to 11.
                             for (int i = 0; i < UnityEngine.Random.Range(8, 12); i++)
                             {
-                                Vector2 a = RWCustom.Custom.RNV();
-                                oracle.room.AddObject(new Spark(UnityEngine.Vector2.Lerp(oracle.bodyChunks[0].pos, oracle.bodyChunks[1].pos, UnityEngine.Random.value), a * 6f * UnityEngine.Random.value, UnityEngine.Color.Lerp(RWCustom.Custom.Vec3ToColor(new UnityEngine.Vector3(UnityEngine.Random.value, UnityEngine.Random.value, UnityEngine.Random.value)), Color.white, 0.7f), null, UnityEngine.Random.Range(2, 8), UnityEngine.Random.Range(5, 13)));
+                                Vector2 sparkDir = RWCustom.Custom.RNV();
+                                oracle.room.AddObject(new Spark(UnityEngine.Vector2.Lerp(oracle.bodyChunks[0].pos, oracle.bodyChunks[1].pos, UnityEngine.Random.value), sparkDir * 6f * UnityEngine.Random.value, UnityEngine.Color.Lerp(RWCustom.Custom.Vec3ToColor(new UnityEngine.Vector3(UnityEngine.Random.value, UnityEngine.Random.value, UnityEngine.Random.value)), Color.white, 0.7f), null, UnityEngine.Random.Range(2, 8), UnityEngine.Random.Range(5, 13)));
                             }
                         }
                         player.maulTimer = 0;
@@ -621,30 +618,30 @@ namespace ChallengeRequestsVol1.Scripts
                 player.Blink(5);
                 if (player.maulTimer % 3 == 0)
                 {
-                    Vector2 a = RWCustom.Custom.RNV() * 3f;
-                    player.mainBodyChunk.pos += a;
-                    player.mainBodyChunk.vel += a;
+                    Vector2 shake = RWCustom.Custom.RNV() * 3f;
+                    player.mainBodyChunk.pos += shake;
+                    player.mainBodyChunk.vel += shake;
                 }
-                // b2 becomes the mass-weighted centre of the grabbed chunk and every chunk joined
-                // to it. The player is pulled toward it and its rear chunk pushed away.
-                Vector2 b2 = player.grasps[graspIndex].grabbedChunk.pos * player.grasps[graspIndex].grabbedChunk.mass;
-                float b1 = player.grasps[graspIndex].grabbedChunk.mass;
+                // The mass-weighted centre of the grabbed chunk and every chunk joined to it. The
+                // player is pulled toward it and its rear chunk pushed away.
+                Vector2 centerOfMass = player.grasps[graspIndex].grabbedChunk.pos * player.grasps[graspIndex].grabbedChunk.mass;
+                float totalMass = player.grasps[graspIndex].grabbedChunk.mass;
                 for (int j = 0; j < player.grasps[graspIndex].grabbed.bodyChunkConnections.Length; j++)
                 {
                     if (player.grasps[graspIndex].grabbed.bodyChunkConnections[j].chunk1 == player.grasps[graspIndex].grabbedChunk)
                     {
-                        b2 += player.grasps[graspIndex].grabbed.bodyChunkConnections[j].chunk2.pos * player.grasps[graspIndex].grabbed.bodyChunkConnections[j].chunk2.mass;
-                        b1 += player.grasps[graspIndex].grabbed.bodyChunkConnections[j].chunk2.mass;
+                        centerOfMass += player.grasps[graspIndex].grabbed.bodyChunkConnections[j].chunk2.pos * player.grasps[graspIndex].grabbed.bodyChunkConnections[j].chunk2.mass;
+                        totalMass += player.grasps[graspIndex].grabbed.bodyChunkConnections[j].chunk2.mass;
                     }
                     else if (player.grasps[graspIndex].grabbed.bodyChunkConnections[j].chunk2 == player.grasps[graspIndex].grabbedChunk)
                     {
-                        b2 += player.grasps[graspIndex].grabbed.bodyChunkConnections[j].chunk1.pos * player.grasps[graspIndex].grabbed.bodyChunkConnections[j].chunk1.mass;
-                        b1 += player.grasps[graspIndex].grabbed.bodyChunkConnections[j].chunk1.mass;
+                        centerOfMass += player.grasps[graspIndex].grabbed.bodyChunkConnections[j].chunk1.pos * player.grasps[graspIndex].grabbed.bodyChunkConnections[j].chunk1.mass;
+                        totalMass += player.grasps[graspIndex].grabbed.bodyChunkConnections[j].chunk1.mass;
                     }
                 }
-                b2 /= b1;
-                player.mainBodyChunk.vel += RWCustom.Custom.DirVec(player.mainBodyChunk.pos, b2) * 0.5f;
-                player.bodyChunks[1].vel -= RWCustom.Custom.DirVec(player.mainBodyChunk.pos, b2) * 0.6f;
+                centerOfMass /= totalMass;
+                player.mainBodyChunk.vel += RWCustom.Custom.DirVec(player.mainBodyChunk.pos, centerOfMass) * 0.5f;
+                player.bodyChunks[1].vel -= RWCustom.Custom.DirVec(player.mainBodyChunk.pos, centerOfMass) * 0.6f;
 
                 if (player.graphicsModule != null)
                 {
@@ -661,10 +658,10 @@ namespace ChallengeRequestsVol1.Scripts
                     if (player.maulTimer > 10 && player.maulTimer % 8 == 3)
                     {
                         player.mainBodyChunk.pos += RWCustom.Custom.DegToVec(UnityEngine.Mathf.Lerp(-90f, 90f, UnityEngine.Random.value)) * 4f;
-                        player.grasps[graspIndex].grabbedChunk.vel += RWCustom.Custom.DirVec(b2, player.mainBodyChunk.pos) * 0.9f / player.grasps[graspIndex].grabbedChunk.mass;
+                        player.grasps[graspIndex].grabbedChunk.vel += RWCustom.Custom.DirVec(centerOfMass, player.mainBodyChunk.pos) * 0.9f / player.grasps[graspIndex].grabbedChunk.mass;
                         for (int l = UnityEngine.Random.Range(0, 3); l >= 0; l--)
                         {
-                            player.room.AddObject(new WaterDrip(UnityEngine.Vector2.Lerp(player.grasps[graspIndex].grabbedChunk.pos, player.mainBodyChunk.pos, UnityEngine.Random.value) + player.grasps[graspIndex].grabbedChunk.rad * RWCustom.Custom.RNV() * UnityEngine.Random.value, RWCustom.Custom.RNV() * 6f * UnityEngine.Random.value + RWCustom.Custom.DirVec(b2, (player.mainBodyChunk.pos + (player.graphicsModule as PlayerGraphics).head.pos) / 2f) * 7f * UnityEngine.Random.value + RWCustom.Custom.DegToVec(UnityEngine.Mathf.Lerp(-90f, 90f, UnityEngine.Random.value)) * UnityEngine.Random.value * player.EffectiveRoomGravity * 7f, false));
+                            player.room.AddObject(new WaterDrip(UnityEngine.Vector2.Lerp(player.grasps[graspIndex].grabbedChunk.pos, player.mainBodyChunk.pos, UnityEngine.Random.value) + player.grasps[graspIndex].grabbedChunk.rad * RWCustom.Custom.RNV() * UnityEngine.Random.value, RWCustom.Custom.RNV() * 6f * UnityEngine.Random.value + RWCustom.Custom.DirVec(centerOfMass, (player.mainBodyChunk.pos + (player.graphicsModule as PlayerGraphics).head.pos) / 2f) * 7f * UnityEngine.Random.value + RWCustom.Custom.DegToVec(UnityEngine.Mathf.Lerp(-90f, 90f, UnityEngine.Random.value)) * UnityEngine.Random.value * player.EffectiveRoomGravity * 7f, false));
                         }
                     }
 
