@@ -198,7 +198,7 @@ namespace ChallengeRequestsVol1.Scripts
 			Move();
 
             //Palette Handling
-            if (!(paletteBlend == nextPaletteBlend)) paletteBlend = Mathf.Lerp(paletteBlend, nextPaletteBlend, 0.05f);
+            if (paletteBlend != nextPaletteBlend) paletteBlend = Mathf.Lerp(paletteBlend, nextPaletteBlend, 0.05f);
 			for (int i = 0; i < oracle.room.game.cameras.Length; i++)
 			{
 				if(oracle.room.game.cameras[i].room == oracle.room && !oracle.room.game.cameras[i].AboutToSwitchRoom && oracle.room.game.cameras[i].paletteBlend != paletteBlend)
@@ -215,7 +215,7 @@ namespace ChallengeRequestsVol1.Scripts
                 // any phase until the stress has decayed to 1.
                 if (lightningMachine == null && phase == Phase.Activate)
                 {
-                    lightningMachine = new LightningMachine(oracle.firstChunk.pos, new Vector2(oracle.firstChunk.pos.x, oracle.firstChunk.pos.y), new Vector2(oracle.firstChunk.pos.x, oracle.firstChunk.pos.y + 10), 0, false, true, 0.3f, 1, 1);
+                    lightningMachine = new LightningMachine(oracle.firstChunk.pos, oracle.firstChunk.pos, new Vector2(oracle.firstChunk.pos.x, oracle.firstChunk.pos.y + 10), 0, false, true, 0.3f, 1, 1);
                     lightningMachine.volume = 0.8f;
                     lightningMachine.impactType = 3;
                     oracle.room.AddObject(lightningMachine);
@@ -241,7 +241,7 @@ namespace ChallengeRequestsVol1.Scripts
                     lightningMachine = null;
                 }
             }
-            (oracle.graphicsModule as OracleGraphics).halo.connectionsFireChance = 1f * stressMultiplier;
+            (oracle.graphicsModule as OracleGraphics).halo.connectionsFireChance = stressMultiplier;
 
 			//Ancient Bot Control
 			if (ancientBot != null && ancientBot.myAnimation == AncientBot.Animation.IdleOffline)
@@ -620,7 +620,7 @@ namespace ChallengeRequestsVol1.Scripts
 						{
 							// Flag the spears rather than removing them while the room lists are
 							// being iterated.
-							if (obj is LaserSpear) (obj as LaserSpear).popNextFrame = true;
+							if (obj is LaserSpear spear) spear.popNextFrame = true;
 						}
 					}
 					SetNewDestination(midPoint);
@@ -642,7 +642,7 @@ namespace ChallengeRequestsVol1.Scripts
 					{
 						foreach (PhysicalObject obj in list)
 						{
-							if (obj is LaserSpear) (obj as LaserSpear).popNextFrame = true;
+							if (obj is LaserSpear spear) spear.popNextFrame = true;
 						}
 					}
 					SetNewDestination(midPoint);
@@ -656,7 +656,7 @@ namespace ChallengeRequestsVol1.Scripts
 					{
 						// Walls are told to recede, not deleted, so they leave through their own
 						// animation.
-						if (obj is DeadlyWall) (obj as DeadlyWall).recede = true;
+						if (obj is DeadlyWall wall) wall.recede = true;
 					}
 					phase = Phase.PhaseEnding;
 					break;
@@ -672,12 +672,12 @@ namespace ChallengeRequestsVol1.Scripts
             
 			if(oracle.room.readyForAI && phase == Phase.PhaseThreeFlappy)
             {
-				Vector2 vector = new Vector2(Random.value * oracle.room.PixelWidth, Random.value * oracle.room.PixelHeight);
+				Vector2 candidate = new Vector2(Random.value * oracle.room.PixelWidth, Random.value * oracle.room.PixelHeight);
 				// A random sample replaces the current ideal only if it is open space and beats it
 				// by more than 40, which keeps the base from jittering between near-equal spots.
-				if (!oracle.room.GetTile(vector).Solid && BasePosScore(vector) + 40f < BasePosScore(this.baseIdeal))
+				if (!oracle.room.GetTile(candidate).Solid && BasePosScore(candidate) + 40f < BasePosScore(this.baseIdeal))
 				{
-					this.baseIdeal = vector;
+					this.baseIdeal = candidate;
 					this.consistentBasePosCounter = 0;
 				}
 			}
@@ -895,7 +895,6 @@ namespace ChallengeRequestsVol1.Scripts
 			}
             else
             {
-				if (weapon == null) return;
 				Debug.Log("Violence Weapon");
                 // Lasers and movement pause while stun is nonzero.
                 if(shieldLevel == 0) oracle.stun = 60;
@@ -914,11 +913,11 @@ namespace ChallengeRequestsVol1.Scripts
 		}
 
 
-		float BasePosScore(Vector2 vector)
+		float BasePosScore(Vector2 pos)
 		{
 			// Lower is better. The score favours points about 200 units from nextPos and adds up
 			// to 800 when the point lies within 40 of the player, falling to 0 beyond 300.
-			return Mathf.Abs(Vector2.Distance(this.nextPos, vector) - 200f) + Custom.LerpMap(Vector2.Distance(this.player.DangerPos, vector), 40f, 300f, 800f, 0f);
+			return Mathf.Abs(Vector2.Distance(this.nextPos, pos) - 200f) + Custom.LerpMap(Vector2.Distance(this.player.DangerPos, pos), 40f, 300f, 800f, 0f);
 		}
 
 		public bool DoFirstTimeConvo()
@@ -1093,9 +1092,9 @@ namespace ChallengeRequestsVol1.Scripts
 			{
                 // The field sits in the HUD container, so it is placed at the oracle position
                 // minus the camera offset.
-                Vector2 vector = owner.oracle.firstChunk.pos - camPos;
-                sLeaser.sprites[0].x = vector.x;
-                sLeaser.sprites[0].y = vector.y;
+                Vector2 drawPos = owner.oracle.firstChunk.pos - camPos;
+                sLeaser.sprites[0].x = drawPos.x;
+                sLeaser.sprites[0].y = drawPos.y;
 				sLeaser.sprites[0].alpha = alpha;
 			}
 
@@ -1103,10 +1102,10 @@ namespace ChallengeRequestsVol1.Scripts
 			{
 				sLeaser.sprites = new FSprite[1];
 				sLeaser.sprites[0] = new FSprite("Futile_White", true);
-				(sLeaser.sprites[0] as FFacetNode).shader = rCam.room.game.rainWorld.Shaders["GravityDisruptor"];
+				sLeaser.sprites[0].shader = rCam.room.game.rainWorld.Shaders["GravityDisruptor"];
 				// The field size is read from shieldLevel only when the sprite is created, from 8
 				// at shield 0 to 15 at shield 5.
-				if (owner is BPOracleBehavior) sLeaser.sprites[0].scale = Mathf.Lerp(8f, 15f, (owner as BPOracleBehavior).shieldLevel / 5f);
+				if (owner is BPOracleBehavior behavior) sLeaser.sprites[0].scale = Mathf.Lerp(8f, 15f, behavior.shieldLevel / 5f);
 				else sLeaser.sprites[0].scale = 15;
 				sLeaser.sprites[0].alpha = alpha;
 				AddToContainer(sLeaser, rCam, null);
