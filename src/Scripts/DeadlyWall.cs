@@ -153,7 +153,7 @@ namespace ChallengeRequestsVol1.Scripts
             Vector2 vector = Vector2.Lerp(this.lastPos, this.pos, timeStacker);
             sLeaser.sprites[0].x = vector.x - camPos.x;
             sLeaser.sprites[0].y = vector.y - camPos.y;
-            if (this.slatedForDeletetion || !(this.room == rCam.room))
+            if (this.slatedForDeletetion || this.room != rCam.room)
             {
                 sLeaser.CleanSpritesAndRemove();
             }

@@ -20,10 +20,10 @@ namespace ChallengeRequestsVol1.Scripts
             base.Update(eu);
             // Horizontal input scrolls the row 5 units per tick while held and the offset is kept
             // after release.
-            if (!(UnityEngine.Input.GetAxis("Horizontal") == 0)) offsetX += UnityEngine.Input.GetAxis("Horizontal") * 5f;
+            if (Input.GetAxis("Horizontal") != 0) offsetX += Input.GetAxis("Horizontal") * 5f;
             // Vertical input sets the hue; it is only changed while the input is nonzero, so
             // releasing keeps the last hue.
-            if (!(UnityEngine.Input.GetAxis("Vertical") == 0)) colorY = Mathf.Clamp(UnityEngine.Input.GetAxis("Vertical"), -1, 1);
+            if (Input.GetAxis("Vertical") != 0) colorY = Mathf.Clamp(Input.GetAxis("Vertical"), -1, 1);
         }
 
         public void ApplyPalette(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, RoomPalette palette)

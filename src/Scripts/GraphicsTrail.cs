@@ -50,14 +50,14 @@ namespace ChallengeRequestsVol1.Scripts
         {
             base.Update(eu);
 
-            // Newest sample goes to index 0 and the list is capped at 10, matching segments.
+            // Newest sample goes to index 0 and the list is capped at segments.
             positions.Insert(0, CenterPosition());
-            if (positions.Count > 10)
-                positions.RemoveAt(10);
+            if (positions.Count > segments)
+                positions.RemoveAt(segments);
 
             colors.Insert(0, NextColor());
-            if (colors.Count > 10)
-                colors.RemoveAt(10);
+            if (colors.Count > segments)
+                colors.RemoveAt(segments);
             
             // Trail deletes itself once the player is gone or marked for deletion.
             if (player == null || player.slatedForDeletetion)
@@ -128,8 +128,8 @@ namespace ChallengeRequestsVol1.Scripts
             {
                 // Alpha falls from 1 at the head to 0 at the tail end on a 1.5 power curve. Vertex
                 // indices above 9 clamp to the oldest colour.
-                float a = (float)i / (float)((sLeaser.sprites[0] as TriangleMesh).verticeColors.Length - 1);
-                (sLeaser.sprites[0] as TriangleMesh).verticeColors[i] = new Color(GetCol(i).r, GetCol(i).g, GetCol(i).b, Mathf.Min(1f, Mathf.Pow(1f - a, 1.5f) * 1f));
+                float a = (float)i / ((sLeaser.sprites[0] as TriangleMesh).verticeColors.Length - 1);
+                (sLeaser.sprites[0] as TriangleMesh).verticeColors[i] = new Color(GetCol(i).r, GetCol(i).g, GetCol(i).b, Mathf.Min(1f, Mathf.Pow(1f - a, 1.5f)));
             }
         }
 

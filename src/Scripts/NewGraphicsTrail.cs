@@ -40,7 +40,7 @@ namespace ChallengeRequestsVol1.Scripts
             {
                 if(this.shadowCat != null)
                 {
-                    float alpha = (float)this.lifeTime / (float)this.life;
+                    float alpha = (float)this.lifeTime / this.life;
                     Color slugColor = Hooks.SlugColor(this.shadowCat, rCam);
                     sLeaser.sprites[i].color = new Color(slugColor.r, slugColor.g, slugColor.b, alpha);
                     sLeaser.sprites[i].alpha = alpha;
@@ -62,12 +62,12 @@ namespace ChallengeRequestsVol1.Scripts
             this.drawPositions = new Vector2[8];
             for (int i = 0; i < sLeaser.sprites.Length; i++)
             {
-                TriangleMesh m = clonedSprites[i] as TriangleMesh;
-                if(m != null)
+                TriangleMesh mesh = clonedSprites[i] as TriangleMesh;
+                if(mesh != null)
                 {
                     // Meshes are rebuilt from their triangle data because a mesh can't be
                     // recreated from an element as a plain sprite.
-                    sLeaser.sprites[i] = new TriangleMesh("Futile_White", m.triangles, m.customColor, false);
+                    sLeaser.sprites[i] = new TriangleMesh("Futile_White", mesh.triangles, mesh.customColor, false);
                 }
                 else
                 {

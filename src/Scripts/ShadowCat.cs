@@ -377,8 +377,8 @@ internal class ShadowCat : UpdatableAndDeletable
 		public override void DrawSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos)
 		{
 			base.DrawSprites(sLeaser, rCam, timeStacker, camPos);
-			float num = Mathf.Lerp(lastFade, fade, timeStacker);
-			if (num <= 0f)
+			float currentFade = Mathf.Lerp(lastFade, fade, timeStacker);
+			if (currentFade <= 0f)
 			{
 				sLeaser.sprites[0].isVisible = false;
 				return;
@@ -391,11 +391,11 @@ internal class ShadowCat : UpdatableAndDeletable
 			sLeaser.sprites[0].rotation = Mathf.Lerp(lastRot, rot, timeStacker);
 			// As fade goes from 1 to 0 the size grows from 3 to 6 screen widths, so the effect
 			// widens as it fades.
-			sLeaser.sprites[0].scaleX = (rCam.sSize.x * (6f - 3f * num) + 2f) / 16f;
-			sLeaser.sprites[0].scaleY = (rCam.sSize.x * (6f - 3f * num) + 2f) / 16f;
+			sLeaser.sprites[0].scaleX = (rCam.sSize.x * (6f - 3f * currentFade) + 2f) / 16f;
+			sLeaser.sprites[0].scaleY = (rCam.sSize.x * (6f - 3f * currentFade) + 2f) / 16f;
 			// Fade is written into the red and green channels, which the shader reads as strength
 			// rather than as a colour.
-			sLeaser.sprites[0].color = new Color(num, num, 0f, 0f);
+			sLeaser.sprites[0].color = new Color(currentFade, currentFade, 0f, 0f);
 		}
 	}
 
@@ -445,8 +445,8 @@ internal class ShadowCat : UpdatableAndDeletable
 			{
 				// Copy i waits frameDelay * (i + 1) ticks, so with frameDelay 30 and amount 3 the
 				// delays are 30, 60 and 90, spacing the copies evenly along the player's path.
-				ShadowCat obj = new ShadowCat(abstractCreature.realizedCreature as Player, frameDelay * i + frameDelay, i == 0);
-				abstractCreature.Room.realizedRoom.AddObject(obj);
+				ShadowCat shadowCat = new ShadowCat(abstractCreature.realizedCreature as Player, frameDelay * i + frameDelay, i == 0);
+				abstractCreature.Room.realizedRoom.AddObject(shadowCat);
 			}
 			// The spawner runs once: it makes every copy in one tick and then removes itself.
 			Destroy();
