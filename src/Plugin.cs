@@ -51,7 +51,7 @@ public class Plugin : BaseUnityPlugin
             // Debugging
             On.RainWorldGame.ShutDownProcess += RainWorldGameOnShutDownProcess;
             On.GameSession.ctor += GameSessionOnctor;
-            Application.logMessageReceived += WriteLogToFile;
+            Application.logMessageReceived += EchoLog;
 
             // Commands are registered only when the console mod is active, since CommandBuilder
             // comes from that mod; break stops a second registration.
@@ -90,12 +90,8 @@ public class Plugin : BaseUnityPlugin
                 return;
             }
 
-            // 再次获取实例
-            if (BPOracleBehavior.BEHAVIORREF.TryGetTarget(out var beha) && beha != null)
-            {
-                GameConsole.WriteLine("Trying to advance phase!", Color.green);
-                beha.Violence(null);
-            }
+            GameConsole.WriteLine("Trying to advance phase!", Color.green);
+            behavior.Violence(null);
         }).Register();
     
         new CommandBuilder("test_deadlywall").Run(delegate (string[] args)
@@ -107,23 +103,19 @@ public class Plugin : BaseUnityPlugin
                 return;
             }
 
-            // 再次获取实例
-            if (BPOracleBehavior.BEHAVIORREF.TryGetTarget(out var beha) && beha != null)
-            {
-                GameConsole.WriteLine("Trying to spawn DeadlyWall!", Color.green);
-                // Wall speed and strength scale with activeTimer over 2300 ticks, e.g. activeTimer
-                // 1150 gives Lerp(120, 60, 0.5) = 90 and a strength of 0.5.
-                beha.oracle.room.AddObject(new DeadlyWall(
-                    beha, new Vector2(-25f, -900f), new Vector2(25f, 900f),
-                    new Vector2(1200f, beha.midPoint.y - 350f + UnityEngine.Random.value * 700f), (int)Mathf.Lerp(120f, 60f, beha.activeTimer / 2300f),
-                    Mathf.Lerp(0f, 1f, beha.activeTimer / 2300f), DeadlyWall.NextIndex(), beha.activeTimer));
-            }
+            GameConsole.WriteLine("Trying to spawn DeadlyWall!", Color.green);
+            // Wall speed and strength scale with activeTimer over 2300 ticks, e.g. activeTimer
+            // 1150 gives Lerp(120, 60, 0.5) = 90 and a strength of 0.5.
+            behavior.oracle.room.AddObject(new DeadlyWall(
+                behavior, new Vector2(-25f, -900f), new Vector2(25f, 900f),
+                new Vector2(1200f, behavior.midPoint.y - 350f + UnityEngine.Random.value * 700f), (int)Mathf.Lerp(120f, 60f, behavior.activeTimer / 2300f),
+                Mathf.Lerp(0f, 1f, behavior.activeTimer / 2300f), DeadlyWall.NextIndex(), behavior.activeTimer));
         }).Register();
         Logger.LogMessage("DevConsole found and commands registered.");
     }
 
 // Debug MES
-    private void WriteLogToFile(string condition, string stackTrace, LogType type)
+    private void EchoLog(string condition, string stackTrace, LogType type)
     {
         // Every Unity log message is echoed back through Debug.Log with its type prefixed; the
         // echo itself is not echoed again.
