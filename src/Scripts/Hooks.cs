@@ -146,20 +146,14 @@ namespace ChallengeRequestsVol1.Scripts
             {
                 // For shadow copies the Artificer and Spearmaster class mechanics are skipped
                 // entirely, so copies of those classes cannot use their abilities.
-                if (GetShadowCatCreature(self) != null)
-                {
-                }
-                else
+                if (GetShadowCatCreature(self) == null)
                 {
                     orig(self);
                 }
             };
             On.Player.ClassMechanicsSpearmaster += (orig, self) =>
             {
-                if (GetShadowCatCreature(self) != null)
-                {
-                }
-                else
+                if (GetShadowCatCreature(self) == null)
                 {
                     orig(self);
                 }
@@ -271,19 +265,16 @@ namespace ChallengeRequestsVol1.Scripts
             On.AbstractPhysicalObject.Realize += (orig, self) =>
             {
                 // Realize does nothing when a body already exists, so no duplicate is created.
-                if (self.realizedObject != null) { }
-                else 
-                { 
+                if (self.realizedObject != null) return;
                 // Any spear realized in bp_ai becomes a LaserSpear, in any game mode. self.Room
                 // must be non-null here.
                 if (self.type == AbstractPhysicalObject.AbstractObjectType.Spear && self.Room.name.Equals("bp_ai", StringComparison.OrdinalIgnoreCase))
                 {
-                        self.realizedObject = new LaserSpear(self, self.world);
+                    self.realizedObject = new LaserSpear(self, self.world);
                 }
                 else
                 {
                     orig(self);
-                }
                 }
             };
 
@@ -304,7 +295,7 @@ namespace ChallengeRequestsVol1.Scripts
                     x => x.MatchBrfalse(out firstreturn)
                     );
                 // Moves past the labels at the insert point, so branches that targeted the old
-                // next instruction now skip the new check.
+                // next instruction now land on the new check.
                 c.MoveAfterLabels();
                 c.Emit(OpCodes.Ldarg_0);
                 c.Emit(OpCodes.Ldarg_1);

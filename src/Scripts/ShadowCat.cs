@@ -201,7 +201,7 @@ internal class ShadowCat : UpdatableAndDeletable
 	}
 
 	/// <summary>
-	/// Takes the owner as an argument; every shown call passes the ShadowCat's own owner.
+	/// Takes the owner as an argument; every call passes the ShadowCat's own owner.
 	/// </summary>
 	public bool LegalToSpawn(Player owner)
 	{
